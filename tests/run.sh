@@ -3,15 +3,14 @@
 # on copies of stubs/Windows in a temporary folder; the files are checked with grep.
 set -u
 cd "$(dirname "$0")/.."
-dotnet build -c Release -nologo >build.log 2>&1 || { cat build.log; echo "0 passed, 1 failed"; exit 1; }
-rm -f build.log
+tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
+dotnet build -c Release -nologo >"$tmp/build.log" 2>&1 || { cat "$tmp/build.log"; echo "0 passed, 1 failed"; exit 1; }
 exe=$PWD/bin/Release/net48/MachineConfigSetup.exe
 # The expected entry is made from the values that the source sets.
 value() { sed -n "s/.*GetNamedItem(\"$1\").Value = \"\(.*\)\";/\1/p" src/MachineConfigProviderInstaller.cs; }
 inv="invariant=\"$(value invariant)\""
 entry="<add name=\"$(value name)\" $inv description=\"$(value description)\" type=\"$(value type)\" />"
 other='invariant="System.Data.Odbc"'
-tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
 pass=0; fail=0
 check() { local what=$1; shift; if "$@"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $what"; fi; }
 fresh() {
@@ -22,7 +21,7 @@ fresh() {
 run() { WinDir="$dir" MONO_IOMAP=all mono "$exe" "$@"; }
 times() { [ "$(grep -oF "$2" "$3" | wc -l)" -eq "$1" ]; }
 installed() { times 1 "$entry" "$1" && times 1 "$inv" "$1"; }
-removed() { times 0 "$inv" "$1" && grep -qF "$other" "$f32"; }
+removed() { times 0 "$inv" "$f32" && times 0 "$inv" "$f64" && grep -qF "$other" "$f32"; }
 
 # install
 fresh; run
@@ -39,14 +38,12 @@ for switch in /remove -REMOVE; do
     fresh; run
     sed -i "s|</DbProviderFactories>|<remove $inv /></DbProviderFactories>|" "$f32" "$f64"
     run "$switch"
-    check "$switch clears the Framework file" removed "$f32"
-    check "$switch clears the Framework64 file" removed "$f64"
+    check "$switch clears both files and keeps the other provider" removed
 done
 
 # any other argument does nothing
 fresh; run /install
-check "another argument leaves both files as they were" \
-    eval 'cmp -s "$f32" stubs/Windows/Microsoft.NET/Framework/v2.0.50727/CONFIG/machine.config && cmp -s "$f64" stubs/Windows/Microsoft.NET/Framework64/v2.0.50727/CONFIG/machine.config'
+check "another argument leaves both files as they were" diff -r stubs/Windows "$dir"
 
 # one bad file does not stop the other, and is not written
 fresh; rm "$f64"; run
