@@ -19,9 +19,9 @@ fresh() {
     f64=$dir/Microsoft.NET/Framework64/v2.0.50727/CONFIG/machine.config
 }
 run() { WinDir="$dir" MONO_IOMAP=all mono "$exe" "$@"; }
-times() { [ "$(grep -oF "$2" "$3" | wc -l)" -eq "$1" ]; }
-installed() { times 1 "$entry" "$1" && times 1 "$inv" "$1"; }
-removed() { times 0 "$inv" "$f32" && times 0 "$inv" "$f64" && grep -qF "$other" "$f32"; }
+occurs() { [ "$(grep -oF "$2" "$3" | wc -l)" -eq "$1" ]; }
+installed() { occurs 1 "$entry" "$1" && occurs 1 "$inv" "$1"; }
+removed() { occurs 0 "$inv" "$f32" && occurs 0 "$inv" "$f64" && grep -qF "$other" "$f32"; }
 
 # install
 fresh; run
