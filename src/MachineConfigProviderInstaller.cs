@@ -6,7 +6,7 @@ namespace MachineConfigSetup
 {
     class MachineConfigProviderInstaller
     {
-        [STAThreadAttribute]
+        [STAThread]
         private static void Main(string[] args)
         {
             if (args.Length > 0)
