@@ -26,12 +26,12 @@ namespace MachineConfigSetup
                             {
                                 // Index 0 selects the 32-bit framework folder and index 1 the
                                 // 64-bit one, so each machine.config is edited independently.
-                                string webconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
+                                string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
                                 XmlDocument doc = new XmlDocument();
                                 // Keeping whitespace makes Save rewrite the file with its original
                                 // layout apart from the edited nodes.
                                 doc.PreserveWhitespace = true;
-                                doc.Load(webconfig);
+                                doc.Load(machineconfig);
 
                                 XmlNode node = doc.SelectSingleNode("configuration/system.data/DbProviderFactories/add[@invariant=\"Pervasive.Data.SqlClient\"]");
                                 if (node != null)
@@ -42,7 +42,7 @@ namespace MachineConfigSetup
                                 if (node != null)
                                     node.ParentNode.RemoveChild(node);
 
-                                doc.Save(webconfig);
+                                doc.Save(machineconfig);
                             }
                             catch
                             {
@@ -58,10 +58,10 @@ namespace MachineConfigSetup
                 {
                     try
                     {
-                        string webconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
+                        string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
                         XmlDocument doc = new XmlDocument();
                         doc.PreserveWhitespace = true;
-                        doc.Load(webconfig);
+                        doc.Load(machineconfig);
 
                         XmlNode node = doc.SelectSingleNode("configuration/system.data/DbProviderFactories/add[@invariant=\"Pervasive.Data.SqlClient\"]");
                         // An existing add entry is reused rather than duplicated, so running the
@@ -101,7 +101,7 @@ namespace MachineConfigSetup
                         node.Attributes.GetNamedItem("type").Value = "Pervasive.Data.SqlClient.PsqlFactory, Pervasive.Data.SqlClient, Version=3.2.0.0, Culture=neutral, PublicKeyToken=c84cd5c63851e072";
 
                         // The file is written only when every step above succeeded.
-                        doc.Save(webconfig);
+                        doc.Save(machineconfig);
                     }
                     catch
                     {
