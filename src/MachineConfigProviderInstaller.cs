@@ -18,7 +18,7 @@ namespace MachineConfigSetup
                     // again.
                     if ((string.Compare(args[i], "/remove", true) == 0) || (string.Compare(args[i], "-remove", true) == 0))
                     {
-                        for (int _i = 0; _i < 2; _i++)
+                        for (int bitness = 0; bitness < 2; bitness++)
                         {
                             // Each pass has its own try, so a missing or locked file for one
                             // bitness does not stop the other from being processed.
@@ -26,7 +26,7 @@ namespace MachineConfigSetup
                             {
                                 // Index 0 selects the 32-bit framework folder and index 1 the
                                 // 64-bit one, so each machine.config is edited independently.
-                                string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
+                                string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", bitness == 0 ? "Framework" : "Framework64"));
                                 XmlDocument doc = new XmlDocument();
                                 // Keeping whitespace makes Save rewrite the file with its original
                                 // layout apart from the edited nodes.
@@ -54,11 +54,11 @@ namespace MachineConfigSetup
             }
             else
             {
-                for (int _i = 0; _i < 2; _i++)
+                for (int bitness = 0; bitness < 2; bitness++)
                 {
                     try
                     {
-                        string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", _i == 0 ? "Framework" : "Framework64"));
+                        string machineconfig = Environment.ExpandEnvironmentVariables(string.Format("%WinDir%\\Microsoft.NET\\{0}\\v2.0.50727\\CONFIG\\machine.config", bitness == 0 ? "Framework" : "Framework64"));
                         XmlDocument doc = new XmlDocument();
                         doc.PreserveWhitespace = true;
                         doc.Load(machineconfig);
