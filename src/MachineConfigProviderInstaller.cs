@@ -79,11 +79,11 @@ namespace MachineConfigSetup
                                     systemdata = doc.CreateNode(XmlNodeType.Element, "system.data", "");
                                     config.AppendChild(systemdata);
                                 }
-                                XmlNode psettings = systemdata.SelectSingleNode("DbProviderFactories");
-                                if (psettings == null)
+                                XmlNode providerfactories = systemdata.SelectSingleNode("DbProviderFactories");
+                                if (providerfactories == null)
                                 {
-                                    psettings = doc.CreateNode(XmlNodeType.Element, "DbProviderFactories", "");
-                                    systemdata.AppendChild(psettings);
+                                    providerfactories = doc.CreateNode(XmlNodeType.Element, "DbProviderFactories", "");
+                                    systemdata.AppendChild(providerfactories);
                                 }
                                 node = doc.CreateNode(XmlNodeType.Element, "add", "");
                                 // The attributes start empty and are filled in below, on both new
@@ -92,7 +92,7 @@ namespace MachineConfigSetup
                                 node.Attributes.SetNamedItem(doc.CreateAttribute("invariant"));
                                 node.Attributes.SetNamedItem(doc.CreateAttribute("description"));
                                 node.Attributes.SetNamedItem(doc.CreateAttribute("type"));
-                                psettings.AppendChild(node);
+                                providerfactories.AppendChild(node);
                             }
                         }
                         node.Attributes.GetNamedItem("name").Value = "Pervasive PSQL Provider";
